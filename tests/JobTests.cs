@@ -56,9 +56,9 @@ public class JobTests
     public void Chest_markers_show_the_nearest_first_bigger_with_rarity_colour_and_badge()
     {
         using var w = new World();
-        w.Chest("Treasure_Chest_A", 42f, 108f, Rarity.Rare);
         w.Items.Carriables.Add(new ChestDataSO { ID = "CHEST_UPGRADE_EPIC", Rarity = Rarity.Epic });
         w.Chest("Chest", 36f, 112f, null).SyncCarriableID = "CHEST_UPGRADE_EPIC";
+        w.Chest("Treasure_Chest_A", 42f, 108f, Rarity.Rare);
         w.Start();
         w.Frames(0.3f);
 
@@ -191,20 +191,24 @@ public class JobTests
     }
 
     [Fact]
-    public void Toggles_file_hides_a_kind_from_scan_and_drawing_and_is_rewritten_on_change()
+    public void Toggles_file_hides_kinds_from_scan_and_drawing_and_is_rewritten_on_change()
     {
-        using var w = new World("baus=0\n");
+        using var w = new World("baus=0\nentrada=0\njogadores=0\npets=0\nlore=0\narmas=0\n");
         w.Chest("Treasure_Chest", 42f, 108f, Rarity.Rare);
         w.At<RescuePet>("Pet", 38f, 0f, 106f);
+        w.At<CollectableLoreLog>("Log", 44f, 0f, 110f);
+        w.Dropped(w.Weapon(Rarity.Rare), 39f, 104f);
+        w.NewPlayer("Ana", 45f, 120f);
         w.Start();
         w.Frames(1f);
 
-        Assert.Empty(w.Drawn(Chest));
-        Assert.Single(w.Drawn("ChestFinder_Pet"));
-        Assert.Equal(0, w.LogCount("ChestFinder diag")); // no chest scan
-        IconToggles.Toggle(IconKind.Chests);
-        Assert.Equal("baus=1\nentrada=1\njogadores=1\npets=1\nlore=1\narmas=1\n", File.ReadAllText(w.TogglesFile));
+        Assert.Empty(EngineLoop.Drawn);
+        Assert.Equal(0, w.LogCount("ChestFinder diag")); // chests not scanned
+        IconToggles.Toggle(IconKind.Pets);
+        Assert.Equal("baus=0\nentrada=0\njogadores=0\npets=1\nlore=0\narmas=0\n", File.ReadAllText(w.TogglesFile));
         Assert.False(File.Exists(w.TogglesFile + ".tmp"));
+        w.Frames(0.6f);
+        Assert.Single(w.Drawn("ChestFinder_Pet"));
     }
 
     [Fact]

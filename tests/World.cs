@@ -40,10 +40,7 @@ internal sealed class World : IDisposable
             Directory.CreateDirectory(Path.Combine(DataDir, "TordaNia"));
             File.WriteAllText(TogglesFile, toggles);
         }
-        var type = typeof(IconToggles);
-        type.GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
-        type.GetField("_path", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
-        Array.Fill((bool[])type.GetField("On", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!, true);
+        ForgetToggles();
 
         Game = new GameObject("GameManager").AddComponent<GameManager>();
         Game.IsInitialized = true;
@@ -56,6 +53,15 @@ internal sealed class World : IDisposable
         Player = NewPlayer("Local", 40f, 100f);
         Player.PlayerStats.CompassRange.Value = 3f;
         Game.LocalPlayer = Player;
+    }
+
+    /// <summary>IconToggles as before its one load: every kind on, path not yet read.</summary>
+    public static void ForgetToggles()
+    {
+        var type = typeof(IconToggles);
+        type.GetField("_loaded", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, false);
+        type.GetField("_path", BindingFlags.NonPublic | BindingFlags.Static)!.SetValue(null, null);
+        Array.Fill((bool[])type.GetField("On", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!, true);
     }
 
     public string TogglesFile => Path.Combine(DataDir, "TordaNia", "chestfinder-icones.txt");
