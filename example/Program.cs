@@ -58,16 +58,16 @@ friend.PlayerEquipment = new PlayerEquipment { EquippedItemID = bow.ID };
 new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
 EngineLoop.Run(0.3f);
-Show("Markers, 0.3 s in");
+Show("0.3 s in");
 Tap(KeyCode.F6);
-Show("F6 tapped: markers off");
+Show("F6 tapped");
 Tap(KeyCode.F6);
-Show("F6 tapped again: markers on");
+Show("F6 tapped again");
 EngineLoop.Press(KeyCode.F6);
 EngineLoop.Run(0.6f);
 EngineLoop.Release(KeyCode.F6);
 EngineLoop.Frame();
-Show($"F6 held 0.6 s: panel open, input {input.CurrentInputState}");
+Show($"F6 held 0.6 s; input state {input.CurrentInputState}");
 var row = EngineLoop.Drawn.Last(d => d.What == "\"Pets\"").Rect;
 EngineLoop.Click(new Vector2(row.x + row.width / 2f, row.y + row.height / 2f));
 EngineLoop.Frame();
@@ -75,9 +75,9 @@ Show("Clicked the Pets row");
 Console.WriteLine("chestfinder-icones.txt:");
 Console.Write(File.ReadAllText(Path.Combine(Application.persistentDataPath, "TordaNia", "chestfinder-icones.txt")));
 Tap(KeyCode.Escape);
-Console.WriteLine($"--- Escape: panel closed, input {input.CurrentInputState}");
+Console.WriteLine($"--- Escape pressed; input state {input.CurrentInputState}");
 EngineLoop.Run(0.6f);
-Show("0.6 s later: the pets are no longer scanned");
+Show("0.6 s later");
 
 static T At<T>(string name, float x, float z) where T : Component, new()
 {
