@@ -18,7 +18,6 @@ namespace UnityEngine
         public readonly Rect Rect;
         public readonly Color Color;
         public Drawn(string what, Texture texture, Rect rect, Color color) { What = what; Texture = texture; Rect = rect; Color = color; }
-        public override string ToString() => $"{What} at {Rect} {Color}";
     }
 
     public static class EngineLoop

@@ -47,6 +47,7 @@ namespace UnityEngine
     {
         public Texture2D background;
         public Color textColor;
+        internal GUIStyleState Copy() => (GUIStyleState)MemberwiseClone();
     }
 
     public class GUIContent
@@ -72,9 +73,9 @@ namespace UnityEngine
             font = other.font; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment;
             wordWrap = other.wordWrap; richText = other.richText; clipping = other.clipping;
             padding = other.padding; margin = other.margin; border = other.border;
-            normal = new GUIStyleState { background = other.normal.background, textColor = other.normal.textColor };
-            hover = new GUIStyleState { background = other.hover.background, textColor = other.hover.textColor };
-            active = new GUIStyleState { background = other.active.background, textColor = other.active.textColor };
+            normal = other.normal.Copy();
+            hover = other.hover.Copy();
+            active = other.active.Copy();
         }
 
         /// <summary>Estimated with half the font size a character, as no font is rasterised.</summary>
