@@ -60,8 +60,5 @@ namespace UnityEngine
             new Sprite { texture = texture, textureRect = rect, name = texture.name };
     }
 
-    public class Font : Object
-    {
-        public Font(string name) { this.name = name; }
-    }
+    public class Font : Object { }
 }
