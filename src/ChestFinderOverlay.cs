@@ -114,13 +114,11 @@ namespace ChestFinder
 
         private void HandleToggleKey()
         {
-            var toggle = KeyCode.F6;
-
-            if (Input.GetKeyDown(toggle)) { _keyDownAt = Time.unscaledTime; _holdHandled = false; }
+            if (Input.GetKeyDown(Plugin.ToggleKey)) { _keyDownAt = Time.unscaledTime; _holdHandled = false; }
 
             // The key held for 0.5 s opens the panel once per press. _holdHandled then keeps the
             // release from also toggling the markers.
-            if (!_holdHandled && Input.GetKey(toggle) && Time.unscaledTime - _keyDownAt >= 0.5f)
+            if (!_holdHandled && Input.GetKey(Plugin.ToggleKey) && Time.unscaledTime - _keyDownAt >= Plugin.HoldToOpenPanel)
             {
                 _holdHandled = true;
                 if (!_panel.IsOpen)
@@ -130,7 +128,7 @@ namespace ChestFinder
                 }
             }
 
-            if (!Input.GetKeyUp(toggle) || _holdHandled) return;
+            if (!Input.GetKeyUp(Plugin.ToggleKey) || _holdHandled) return;
 
             // A short tap while the panel is open only closes it, and the markers stay as they
             // are.
@@ -170,7 +168,7 @@ namespace ChestFinder
             _insideCave = playerPos.x <= InsideCaveMaxX;
             // Range is 10 m times the player's compass range stat, so a value of 1.5 gives 15 m.
             // Targets at exactly that distance are left out.
-            _currentRange = CompassBaseDistance * _player.PlayerStats.CompassRange.Value * 1f;
+            _currentRange = CompassBaseDistance * _player.PlayerStats.CompassRange.Value * Plugin.RangeMultiplier;
             _entranceDistance = Vector3.Distance(playerPos, CaveEntrancePosition);
             _active = true;
 
@@ -305,7 +303,7 @@ namespace ChestFinder
             // Sorted separately because only the six nearest weapons are kept. They go after pets
             // and notes, so _pickups as a whole is not in distance order.
             _weaponBuffer.Sort((a, b) => a.Distance.CompareTo(b.Distance));
-            int n = Mathf.Min(_weaponBuffer.Count, 6);
+            int n = Mathf.Min(_weaponBuffer.Count, Plugin.MaxWeaponIcons);
             for (int i = 0; i < n; i++) _pickups.Add(_weaponBuffer[i]);
         }
 
@@ -468,7 +466,7 @@ namespace ChestFinder
             var cam = GetCamera();
             if (cam == null) return;
 
-            const float size = 32f;
+            const float size = Plugin.IconSize;
             // Cartas de jogador primeiro, pickups depois, baús por cima (mais perto = mais na frente).
             for (int i = _players.Count - 1; i >= 0; i--) DrawPlayerCard(cam, _players[i], size);
 
