@@ -288,7 +288,7 @@ namespace ChestFinder
                 var pos = p.transform.position;
                 var distance = Vector3.Distance(playerPos, pos);
                 if (distance >= _currentRange) continue;
-                var rarity = (Rarity?)weapon.Rarity;
+                var rarity = weapon.Rarity;
 
                 _weaponBuffer.Add(new PickupTarget
                 {
@@ -371,7 +371,7 @@ namespace ChestFinder
             string id = equipment.GetCurrentEquippedItemID();
             if (string.IsNullOrEmpty(id)) return null;
             if (!(ItemInfo.Get(id) is WeaponDataSO weapon)) return null;
-            return MarkerIcons.Weapon(MarkerIcons.LookOf(weapon), (Rarity?)weapon.Rarity);
+            return MarkerIcons.Weapon(MarkerIcons.LookOf(weapon), weapon.Rarity);
         }
 
 

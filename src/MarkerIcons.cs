@@ -59,7 +59,7 @@ internal static class MarkerIcons
         // A Unity texture that has been destroyed compares equal to null, so it gets rebuilt here
         // instead of a dead object being returned.
         if (ClassIcons[index] != null)
-            return ClassIcons[index]!;
+            return ClassIcons[index];
         var art = known ? ClassArt[row] : UnknownClassArt;
         return ClassIcons[index] = Build(art.Rows, Palette(art.Pal), $"ChestFinder_Class{index}");
     }

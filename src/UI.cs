@@ -78,11 +78,11 @@ namespace ChestFinder
                     return _gameFont;
                 }
 
-                // The int counter is compared against a float. The first 30 failed searches run
-                // every 2 s, roughly the first minute, and after that every 30 s.
+                // The first 30 failed searches run every 2 s, roughly the first minute, and after
+                // that every 30 s.
                 _fontSearches++;
                 // Sem a fonte, procura a cada 2 segundos; depois de 30 tentativas, a cada 30 segundos.
-                _nextFontSearch = _fontSearches > 30f ? Time.unscaledTime + 30f
+                _nextFontSearch = _fontSearches > 30 ? Time.unscaledTime + 30f
                                                        : Time.unscaledTime + 2f;
                 try
                 {
