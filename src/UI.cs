@@ -52,12 +52,12 @@ namespace ChestFinder
             // Largest scale that still fits the window inside the screen minus the margin. For
             // 800x600 on 1920x1080 this is min(1904/800, 1064/600) ≈ 1.77. The min with auto (1)
             // then gives 1.
-            float restringir = Mathf.Min((Screen.width - margin) / width,
-                                         (Screen.height - margin) / height);
+            float fit = Mathf.Min((Screen.width - margin) / width,
+                                  (Screen.height - margin) / height);
 
             // The clamp overrides both: a tiny screen still gets 0.4, even if the window then
             // overflows.
-            return Mathf.Clamp(Mathf.Min(auto, restringir), 0.4f, 4f);
+            return Mathf.Clamp(Mathf.Min(auto, fit), 0.4f, 4f);
         }
 
         // ------------------------------------------------------------------
@@ -310,10 +310,10 @@ namespace ChestFinder
             window.Fill(5, 5, 14, 14, ink);
             window.Fill(6, 6, 12, 12, navy);
             // Rebites nos cantos.
-            Color32[] rivet = { new Color32(0xFF, 0xD8, 0x6A, 0xFF) };
+            Color32 rivet = new Color32(0xFF, 0xD8, 0x6A, 0xFF);
             foreach ((int rx, int ry) in new[] { (2, 2), (21, 2), (2, 21), (21, 21) })
             {
-                window.Set(rx, ry, rivet[0]);
+                window.Set(rx, ry, rivet);
             }
             // Borders are counted in texture pixels: 12 px is 6 canvas pixels. That covers the
             // outline, wood, gold and inner ink, so only the navy centre stretches.
